@@ -400,6 +400,8 @@ namespace FixXMLLogsScan
 		
 					watch = new FileSystemWatcher();
 					watch.Path = lblFolder.Text;
+					// Events are raised on the form's thread, which owns listBox1.
+					watch.SynchronizingObject = this;
 				
 					// With only file-name changes watched, events fire for created and renamed
 					// logs, not for content written to existing ones.
@@ -467,6 +469,9 @@ namespace FixXMLLogsScan
 
 		private void ScanXMLLogs_Load(object sender, System.EventArgs e)
 		{
+			// Setting ShowInTaskbar below recreates the window, and Mono then raises Load again
+			// from inside this handler; a second pass would start and stop the AutoStart watch.
+			this.Load -= new System.EventHandler(this.ScanXMLLogs_Load);
 			// Resize must be hooked before the AutoHide block below. Setting the window to
 			// Minimized there raises Resize, and the handler then hides the form.
 			this.Resize += new EventHandler(ScanXMLLogs_Resize);
@@ -621,7 +626,12 @@ namespace FixXMLLogsScan
 
 		private void llblJK_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start("http://www.patsample.example");
+			// Mono on Linux no longer hands a web address on to the desktop's opener, so
+			// xdg-open is asked directly there.
+			if(Environment.OSVersion.Platform == PlatformID.Unix)
+				Process.Start("xdg-open", "http://www.patsample.example");
+			else
+				Process.Start("http://www.patsample.example");
 		}
 
 		private void llblGST_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
@@ -676,16 +686,11 @@ namespace FixXMLLogsScan
 						sw.Write(temp);
 						sw.Close();
 
-						form.listBox1.Items.Add("["+System.DateTime.Now.Month.ToString()+"/"+System.DateTime.Now.Day.ToString()+" "+ System.DateTime.Now.ToLongTimeString() + "] Modified: "+filename);
-						form.listBox1.SetSelected(form.listBox1.Items.Count-1,true);
-						// The modified count is stored only in the label text, which starts at
-						// "0", so it is parsed and incremented here.
-						form.lblModifyNum.Text = Convert.ToString(Convert.ToInt32(form.lblModifyNum.Text)+1);
+						form.Invoke(new MethodInvoker(reportmodified));
 					}
 					else
 					{
-						form.listBox1.Items.Add("["+System.DateTime.Now.Month.ToString()+"/"+System.DateTime.Now.Day.ToString()+" "+ System.DateTime.Now.ToLongTimeString() + "] Not Modified: "+filename);
-						form.listBox1.SetSelected(form.listBox1.Items.Count-1,true);
+						form.Invoke(new MethodInvoker(reportnotmodified));
 					}
 					done = true;
 					}
@@ -694,6 +699,23 @@ namespace FixXMLLogsScan
 					}
 				}
 				while (done != true);
+			}
+
+			// The reports run on the form's thread through Invoke: controls may only be touched
+			// there, and one report at a time keeps the modified count right.
+			private void reportmodified()
+			{
+				form.listBox1.Items.Add("["+System.DateTime.Now.Month.ToString()+"/"+System.DateTime.Now.Day.ToString()+" "+ System.DateTime.Now.ToLongTimeString() + "] Modified: "+filename);
+				form.listBox1.SetSelected(form.listBox1.Items.Count-1,true);
+				// The modified count is stored only in the label text, which starts at
+				// "0", so it is parsed and incremented here.
+				form.lblModifyNum.Text = Convert.ToString(Convert.ToInt32(form.lblModifyNum.Text)+1);
+			}
+
+			private void reportnotmodified()
+			{
+				form.listBox1.Items.Add("["+System.DateTime.Now.Month.ToString()+"/"+System.DateTime.Now.Day.ToString()+" "+ System.DateTime.Now.ToLongTimeString() + "] Not Modified: "+filename);
+				form.listBox1.SetSelected(form.listBox1.Items.Count-1,true);
 			}
 		}
 	}
