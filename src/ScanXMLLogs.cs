@@ -661,8 +661,8 @@ namespace FixXMLLogsScan
 					try
 					{
 					// Any exception, such as the file still being held open by the program writing
-					// it, leaves done false, so the whole read and clean pass is retried until one
-					// attempt completes.
+					// it, leaves done false, so the whole read and clean pass is retried after a
+					// pause until one attempt completes, the file is gone or the form is closed.
 					StreamReader sr = File.OpenText(filename);
 					string temp = sr.ReadToEnd();
 					sr.Close();
@@ -696,6 +696,10 @@ namespace FixXMLLogsScan
 					}
 					catch
 					{
+						if(!File.Exists(filename) || form.IsDisposed)
+							done = true;
+						else
+							Thread.Sleep(100);
 					}
 				}
 				while (done != true);

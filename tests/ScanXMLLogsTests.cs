@@ -221,11 +221,30 @@ public class ScanXMLLogsTests : IDisposable
 		File.WriteAllText(Path.Combine(dir, "renamed.txt"), Dirty);
 		// Mono's File.Move links and unlinks, which a watcher reports as a new file; mv renames.
 		Process.Start("mv", Path.Combine(dir, "renamed.txt") + " " + renamed).WaitForExit();
+		// The watcher's events wait for the form's thread, which owns the list and the counts.
+		Thread.Sleep(1000);
+		Assert.Empty(Find<ListBox>("listBox1").Items);
 		WaitFor(() => Listed().Contains("] Modified: " + created) && Listed().Contains("] Modified: " + renamed));
 		Assert.Contains("] Scanning new: " + created, Listed());
 		Assert.Contains("] Scanning: " + renamed, Listed());
 		Assert.Equal(Cleaned, File.ReadAllText(created));
 		Assert.Equal(Cleaned, File.ReadAllText(renamed));
+
+		// A log gone before it is read is given up; one its writer still holds is tried again
+		// after a pause, not in a busy loop, and cleaned once it is let go.
+		string gone = Path.Combine(dir, "gone.xml"), held = Path.Combine(dir, "held.xml");
+		File.WriteAllText(gone, Dirty);
+		File.Delete(gone);
+		FileStream writer = new FileStream(held, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+		WaitFor(() => Listed().Contains("] Scanning new: " + gone) && Listed().Contains("] Scanning new: " + held));
+		TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+		Thread.Sleep(1000);
+		Assert.InRange(Process.GetCurrentProcess().TotalProcessorTime - cpu, TimeSpan.Zero, TimeSpan.FromMilliseconds(500));
+		byte[] text = System.Text.Encoding.UTF8.GetBytes(Dirty);
+		writer.Write(text, 0, text.Length);
+		writer.Close();
+		WaitFor(() => Listed().Contains("] Modified: " + held));
+		Assert.Equal(Cleaned, File.ReadAllText(held));
 
 		trayItem.PerformClick();
 		Assert.Equal("&Start", button.Text);
