@@ -492,6 +492,7 @@ namespace FixXMLLogsScan
 				}
 			}
 			lblFolder.Text = (string)rk.GetValue("path");
+			rk.Close();
 
 
 
@@ -510,6 +511,7 @@ namespace FixXMLLogsScan
 				}
 				rk2.SetValue("firsttime","passed");
 			}
+			rk2.Close();
 
 			RegistryKey rk4 = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 			if((string)rk4.GetValue("AutoHide","false") == "true")
@@ -518,6 +520,7 @@ namespace FixXMLLogsScan
 				this.ShowInTaskbar = false;
 				this.WindowState = FormWindowState.Minimized;
 			}
+			rk4.Close();
 
 			RegistryKey rk5 = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 			// AutoStart runs last, after lblFolder has been filled in, because starting requires
@@ -527,6 +530,7 @@ namespace FixXMLLogsScan
 				chkAutoStart.Checked = true;
 				btnStartStop_Click(sender,e);
 			}
+			rk5.Close();
 
 			
 			
@@ -560,6 +564,7 @@ namespace FixXMLLogsScan
 				// The folder is read back from the registry value "path", not from the dialog
 				// itself.
 				lblFolder.Text = rk.GetValue("path").ToString();
+				rk.Close();
 
 				// Stopping and then starting again disposes the old watcher and creates a new one
 				// on the newly chosen folder.
@@ -595,11 +600,13 @@ namespace FixXMLLogsScan
 			{
 				RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 				rk.SetValue("AutoHide","true");
+				rk.Close();
 			}
 			else
 			{
 				RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 				rk.SetValue("AutoHide","false");
+				rk.Close();
 			}
 		}
 
@@ -609,11 +616,13 @@ namespace FixXMLLogsScan
 			{
 				RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 				rk.SetValue("AutoStart","true");
+				rk.Close();
 			}
 			else
 			{
 				RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
 				rk.SetValue("AutoStart","false");
+				rk.Close();
 			}
 		}
 

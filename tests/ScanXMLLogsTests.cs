@@ -15,7 +15,8 @@ public class ScanXMLLogsTests : IDisposable
 	const string Dirty = "<Log>a\0b\bc\vd\fe\u000ef\u001fg\th\ni\rj</Log>";
 	const string Cleaned = "<Log>abcdefg\th\ni\rj</Log>";
 
-	RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs");
+	// Opened afresh each time: under Mono, closing one key orphans every open key of that name.
+	RegistryKey rk { get { return Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Pat Sample\ScanXMLLogs"); } }
 	List<string> folders = new List<string>();
 	string dir;
 	ScanXMLLogs form;
