@@ -677,15 +677,14 @@ namespace FixXMLLogsScan
 					sr.Close();
 
 					string origstr = temp;
-					string nullval = string.Empty;
 
 						int i;
 						for(i=0;i<9;i++) 
-							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),nullval);
+							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),string.Empty);
 						for(i=11;i<13;i++)
-							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),nullval);
+							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),string.Empty);
 						for(i=14;i<32;i++)
-							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),nullval);
+							temp = temp.Replace(Convert.ToString(Convert.ToChar(i)),string.Empty);
 
 					// The file is rewritten only when something was removed, so clean logs keep
 					// their timestamps and "Not Modified" is reported for them.
